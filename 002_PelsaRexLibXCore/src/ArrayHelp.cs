@@ -68,7 +68,7 @@ namespace PelsaRex.LibX.Core
         /// <summary>
         /// 影子複製
         /// </summary>
-        public static IList<T> ShadowClone<T>(IList<T> src)
+        public static IList<T> ShadowClone<T>(this IList<T> src)
         {
             // Shallow copy: reference-type elements are shared with src, not cloned.
             var arr = src.ToArray().Clone() as T[];

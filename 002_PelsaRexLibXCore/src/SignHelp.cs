@@ -181,7 +181,7 @@ public class CodeSignValidateAgent
             if (BizLogAgent != null)
             {
                 // Runs before the rethrow so the failure is recorded first.
-                await BizLogAgent.DoLoggingActionAsync(5004, () => { return new { CodeSignException = e }; }).ConfigureAwait(false);
+                await BizLogAgent.DoLoggingActionAsync(5004, [e]).ConfigureAwait(false);
                 BizLogAgent.DoLogUnhandledException(e);
             }
             Logger?.LogError(e, Resources.Strings.CodeSignValidatorError);

@@ -1,4 +1,3 @@
-using PelsaRex.LibX.Core.Data.Validations;
 using System.Text.Json.Serialization;
 using System.Xml.Serialization;
 

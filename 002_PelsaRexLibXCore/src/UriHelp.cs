@@ -47,7 +47,7 @@ public static class UriHelp
 	/// <param name="uri">
 	/// The URI to convert to an endpoint.
 	/// </param>
-	public static IPEndPoint ToIPEndPoint(Uri uri)
+	public static IPEndPoint ToIPEndPoint(this Uri uri)
 	{
 		ArgumentNullException.ThrowIfNull(uri);
 
