@@ -2,6 +2,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using System;
+using NReco.Logging.File;
 
 namespace PelsaRex.LibX.Core.Logging;
 

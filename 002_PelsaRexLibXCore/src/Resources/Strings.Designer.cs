@@ -51,7 +51,7 @@ namespace PelsaRex.LibX.Core.Resources {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Biz Event Id {0} not exist.
+        ///   Looks up a localized string similar to Biz Event Id {eventId} not exist.
         /// </summary>
         public static string BizEventIdNotExist {
             get {
@@ -213,7 +213,7 @@ namespace PelsaRex.LibX.Core.Resources {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Timeout waiting for the task to complete {0} second.
+        ///   Looks up a localized string similar to Timeout waiting for the task to complete {Seconds} second.
         /// </summary>
         public static string TaskWaitTimeout {
             get {
