@@ -77,7 +77,7 @@ public static class TaskHelp
 			return;
 		}
 
-		if (task.Wait(timeout))
+		if (Task.WaitAny([task], timeout) == 0)
 		{
 			// Rethrows the task's own exception rather than an AggregateException.
 			task.GetAwaiter().GetResult();
@@ -98,7 +98,7 @@ public static class TaskHelp
 			return task.ConfigureAwait(false).GetAwaiter().GetResult();
 		}
 
-		if (task.Wait(timeout))
+		if (Task.WaitAny([task], timeout) == 0)
 		{
 			return task.GetAwaiter().GetResult();
 		}
