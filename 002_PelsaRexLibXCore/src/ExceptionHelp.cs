@@ -168,7 +168,7 @@ namespace PelsaRex.LibX.Core
                 foreach (var innerE in aggrEx.InnerExceptions)
                     if (!result.Contains(innerE))
                     {
-                        result.Add(innerE);
+                        // The chain starts with innerE itself.
                         result.AddRange(GetChainExceptions(innerE));
                     }
             }
