@@ -7,7 +7,7 @@ public static class OptionsMonitorExtensions
     /// <summary>
     /// A change calls the listener at most once in this interval; the notices that follow are dropped.
     /// </summary>
-    public static readonly TimeSpan DebounceInterval = TimeSpan.FromMilliseconds(500);
+    private static readonly TimeSpan DebounceInterval = TimeSpan.FromMilliseconds(500);
 
     /// <summary>
     /// Registers the listener with OnChange, so a burst of change notices, such as several file

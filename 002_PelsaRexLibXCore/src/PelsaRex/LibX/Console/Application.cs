@@ -12,7 +12,7 @@ namespace PelsaRex.LibX.Console
         /// <summary>
         /// The exit code when RunAsync throws.
         /// </summary>
-        public const int UnhandledErrorExitCode = -1;
+        private const int UnhandledErrorExitCode = -1;
 
         private Task? Running;
 
