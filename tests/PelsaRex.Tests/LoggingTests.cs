@@ -15,14 +15,14 @@ namespace PelsaRex.Tests;
 public class LoggingTests
 {
     [Fact]
-    public void AppBizLogAgent_LogsStartExceptionsAndLicense_SkipsBypassed()
+    public async Task AppBizLogAgent_LogsStartExceptionsAndLicense_SkipsBypassed()
     {
         var logger = new RecordingBizLogger();
         var agent = RecordingBizLogger.Enabler(logger,
             (Events.AppStart, "{0} started"), (Events.UnhandledException, "{0} failed: {1}"),
             (Events.UnhandledException2, "{0} licence: {1}")).Enable(new AppBizLogAgent());
 
-        agent.DoLoggingActionAsync(Events.AppStart, [new KeyValuePair<string, string>[] { new("Version", "1.2"), new("", "skipped") }]).Wait();
+        await agent.DoLoggingActionAsync(Events.AppStart, [new KeyValuePair<string, string>[] { new("Version", "1.2"), new("", "skipped") }]);
         agent.DoLogUnhandledException(new InvalidOperationException("boom"));
         agent.DoLogUnhandledException(new AccessViolationException("bypassed"));
         agent.DoLogUnhandledException(new LicenseException("expired"));
@@ -53,7 +53,7 @@ public class LoggingTests
     class LoginSystem : ILoginSystem
     {
         public ILoginUser? CurrentUser => null;
-        public event EventHandler<LoginUserChangedEventArgs>? UserChanged;
+        public event EventHandler<LoginUserChangedEventArgs>? UserChanged { add { } remove { } }
         public Task LoginAsync(ILoginUser user, CancellationToken cancelToken = default) => Task.CompletedTask;
         public Task LogoutAsync(CancellationToken cancelToken = default) => Task.CompletedTask;
         public Task RestoreUserAsync(ILoginUser user, CancellationToken cancelToken = default) => Task.CompletedTask;
