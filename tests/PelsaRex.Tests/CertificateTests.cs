@@ -53,7 +53,7 @@ public class CertificateTests
     }
 
     [Fact]
-    public void LoadCertificate_FindsBySubjectInTheConfiguredStore_NothingWithoutSection()
+    public void LoadCertificate_FindsBySubjectInTheConfiguredStore_NothingWithoutSection_GetSelfCertificateHonoursValidOnly()
     {
         var subject = "pelsarex-store-" + Guid.NewGuid().ToString("N");
         using var cert = CertificateHelp.CreateSelfSignedCertificate("CN=" + subject, 1);
@@ -62,11 +62,23 @@ public class CertificateTests
         store.Add(cert);
         try
         {
-            var config = Config(("Cert:Subject", subject), ("Cert:Store", "My"), ("Cert:Location", "CurrentUser"));
+            var config = Config(("Cert:Subject", subject), ("Cert:Store", "My"), ("Cert:Location", "CurrentUser"), ("Url", "https://localhost:5443"));
             Assert.True(CertificateHelp.IsCertificateExist(config, "Cert", validOnly: false));
             Assert.Equal(cert.Thumbprint, CertificateHelp.LoadCertificate(config, "Cert", validOnly: false)!.Thumbprint);
             Assert.False(CertificateHelp.IsCertificateExist(config, "Missing"));
             Assert.Null(CertificateHelp.LoadCertificate(config, "Missing"));
+
+            var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "self.pfx");
+            var context = new CertificateHelp.CertConfigContext
+            {
+                Config = config, UrlKey = "Url", CertificateKey = "Cert", SelfSignFile = file, SelfSignSubject = "CN=self", ValidOnly = false,
+            };
+            Assert.Null(CertificateHelp.GetSelfCertificate(context, out _));
+            Assert.False(File.Exists(file));
+            context.ValidOnly = true;
+            using var created = CertificateHelp.GetSelfCertificate(context, out _);
+            Assert.NotNull(created);
+            Assert.True(File.Exists(file));
         }
         finally
         {

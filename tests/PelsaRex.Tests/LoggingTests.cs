@@ -98,6 +98,10 @@ public class LoggingTests
 
         Assert.Contains("written to file", File.ReadAllText(path));
         File.Delete(path);
+
+        var noPath = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?> { ["File:MinLevel"] = "Warning" }).Build();
+        using var withoutFile = new ServiceCollection().AddLogging(b => FileLogging.AddFile(b, noPath)).BuildServiceProvider();
+        Assert.DoesNotContain(withoutFile.GetServices<ILoggerProvider>(), p => p is NReco.Logging.File.FileLoggerProvider);
     }
 
     class Factory(string dir) : IOptionsFactory<LogFileSystem.ConfigOptions>

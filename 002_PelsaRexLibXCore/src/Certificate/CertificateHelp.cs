@@ -119,7 +119,7 @@ public static class CertificateHelp
 
             try
             {
-                hasCert = IsCertificateExist(context.Config, context.CertificateKey, true);
+                hasCert = IsCertificateExist(context.Config, context.CertificateKey, context.ValidOnly);
             }
             catch
             {

@@ -98,6 +98,6 @@ public static class FileLoggerExtensions
         FileLoggerOptions config = new() { Append = Options.Append, MinLevel = Options.MinLevel, FileSizeLimitBytes = Options.FileSizeLimitBytes, MaxRollingFiles = Options.MaxRollingFiles };
         if (configure != null) configure.Invoke(config);
 
-        return new FileLoggerProvider(Options.Path, config);
+        return string.IsNullOrEmpty(Options.Path) ? null : new FileLoggerProvider(Options.Path, config);
     }
 }
