@@ -178,7 +178,7 @@ public static class ReflectionHelp
         {
             return false;
         }
-        return typeof(T).GetInterface(name) != null;
+        return typeof(T).GetInterfaces().Any(i => i.FullName == name);
     }
 
 

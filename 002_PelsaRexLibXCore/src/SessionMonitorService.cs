@@ -136,7 +136,10 @@ public class SessionMonitorService : _SessionMonitor, ISessionMonitorService, IS
             }
         }
 
-        LastAccessTime = DateTime.Now;
+        lock (this)
+        {
+            LastAccessTime = DateTime.Now;
+        }
     }
 
     public bool IsStarted => Timer != null;
@@ -172,7 +175,10 @@ public class SessionMonitorService : _SessionMonitor, ISessionMonitorService, IS
 
     private void Timer_Elapsed(object? sender, System.Timers.ElapsedEventArgs e)
     {
-        State = GetState(_LastAccessTime);
+        lock (this)
+        {
+            State = GetState(_LastAccessTime);
+        }
     }
 
     public void Stop()

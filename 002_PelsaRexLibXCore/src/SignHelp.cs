@@ -32,8 +32,8 @@ public static class SignHelp
         catch (System.Security.Cryptography.CryptographicException ex)
         {
             // 0x80092009 is the error for a file with no signature, reported as NoSignInfo; other
-            // cryptographic errors are swallowed and checking goes on to the trust callback.
-            if (ex.HResult == unchecked((int)0x80092009))
+            // cryptographic errors go on to the trust callback, and without one are reported the same way.
+            if (ex.HResult == unchecked((int)0x80092009) || winVerifyTrust == null)
             {
                 throw CodeSignException.NewException(executablePath, CodeSignException.ErrorCodes.NoSignInfo, errorProvider);
             }

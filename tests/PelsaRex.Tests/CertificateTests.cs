@@ -116,6 +116,10 @@ public class CertificateTests
         var untrusted = Assert.Throws<CodeSignException>(() => SignHelp.ValidateAssembly(file, cert.Thumbprint, provider, _ => 7));
         Assert.Equal("103", untrusted.ErrorCode);
         Assert.Contains("103:7", untrusted.Message);
+
+        var unreadable = Path.Combine(Path.GetDirectoryName(file)!, "plain.txt");
+        File.WriteAllText(unreadable, "not signed");
+        Assert.Equal("102", Assert.Throws<CodeSignException>(() => SignHelp.ValidateAssembly(unreadable, cert.Thumbprint, provider)).ErrorCode);
     }
 
     /// <summary>

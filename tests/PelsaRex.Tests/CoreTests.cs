@@ -62,6 +62,9 @@ public class CoreTests
         sample.Changed += (s, e) => sender = s;
         RaiseEvent(sample, "Changed", EventArgs.Empty);
         Assert.Same(sample, sender);
+
+        Assert.True(IsImplement<List<int>, IEnumerable<int>>());
+        Assert.False(IsImplement<List<int>, IEnumerable<string>>());
     }
 
     [Fact]

@@ -104,11 +104,11 @@ public class LoggingTests
         Assert.DoesNotContain(withoutFile.GetServices<ILoggerProvider>(), p => p is NReco.Logging.File.FileLoggerProvider);
     }
 
-    class Factory(string dir) : IOptionsFactory<LogFileSystem.ConfigOptions>
+    class Factory(string? dir) : IOptionsFactory<LogFileSystem.ConfigOptions>
     {
         public int Created;
         public LogFileSystem.ConfigOptions Create(string name) =>
-            new() { LogFile = Path.Combine(dir, $"v{Created++}", "log_{yyyyMMdd}.txt") };
+            new() { LogFile = dir is null ? string.Empty : Path.Combine(dir, $"v{Created++}", "log_{yyyyMMdd}.txt") };
     }
 
     [Fact]
@@ -129,5 +129,12 @@ public class LoggingTests
         Assert.EndsWith("second" + Environment.NewLine, File.ReadAllText(Path.Combine(dir, "v1", name)));
         Assert.False(Directory.Exists(Path.Combine(dir, "v2")));
         Directory.Delete(dir, true);
+
+        var unset = new ServiceCollection().AddDynamicOptions<LogFileSystem.ConfigOptions, Factory>(new Factory(null)).BuildServiceProvider();
+        using var defaultLog = new LogFileSystem(unset.GetRequiredService<IOptionsMonitor<LogFileSystem.ConfigOptions>>());
+        var defaultFile = defaultLog.LogFile;
+        unset.GetRequiredService<IDynamicOptionsChanger<LogFileSystem.ConfigOptions>>().Reload();
+        Assert.False(string.IsNullOrEmpty(defaultFile));
+        Assert.Equal(defaultFile, defaultLog.LogFile);
     }
 }

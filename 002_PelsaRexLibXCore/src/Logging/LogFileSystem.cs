@@ -73,7 +73,8 @@ public class LogFileSystem : ILogSystem, IDisposable
     void SyncOption(ConfigOptions options)
     {
         this.Enabled = options.Enabled;
-        this.LogFile = options.LogFile;
+        // An empty path keeps the current file, the default one when none was set.
+        this.LogFile = string.IsNullOrEmpty(options.LogFile) ? this.LogFile : options.LogFile;
     }
 
     public LogFileSystem(Microsoft.Extensions.Options.IOptionsMonitor<ConfigOptions> options)

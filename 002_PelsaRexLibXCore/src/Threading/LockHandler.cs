@@ -140,8 +140,8 @@ public class MonitorLockHandler : ILockHandler
 	/// <inheritdoc/>
 	public void Exit()
 	{
-		Monitor.Exit(SyncRoot);
 		LockCount--;
+		Monitor.Exit(SyncRoot);
 	}
 
 	/// <inheritdoc/>
@@ -213,8 +213,8 @@ public class MutexLockHandler : ILockHandler
 	public void Exit()
 	{
 		// ReleaseMutex throws if the calling thread does not own the mutex.
-		m_SyncRoot.ReleaseMutex();
 		LockCount--;
+		m_SyncRoot.ReleaseMutex();
 	}
 
 	public bool TryEnter()
@@ -281,8 +281,8 @@ public class AsyncLockHandler : IAsyncLockHandler
 	public void Exit()
 	{
 		// Releasing while not held throws SemaphoreFullException, because the maximum count is 1.
-		m_SyncRoot.Release();
 		LockCount--;
+		m_SyncRoot.Release();
 	}
 
 	public bool TryEnter()
