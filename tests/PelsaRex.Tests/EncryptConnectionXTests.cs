@@ -9,7 +9,7 @@ namespace PelsaRex.Tests;
 public class EncryptConnectionXTests
 {
     static readonly string ProgramDll = Path.Combine(AppContext.BaseDirectory.Replace(
-        Path.Combine("tests", "PelsaRex.Tests"), "001_PelsaRexToolEncryptConnectionX"), "EncryptConnectionX.dll");
+        Path.Combine("tests", "PelsaRex.Tests"), "PelsaRex.Tool.EncryptConnectionX"), "EncryptConnectionX.dll");
 
     const string Config = """
         <?xml version="1.0" encoding="utf-8"?>
