@@ -71,7 +71,7 @@ namespace PelsaRex.LibX.Core
         public static IList<T> ShadowClone<T>(this IList<T> src)
         {
             // Shallow copy: reference-type elements are shared with src, not cloned.
-            var arr = src.ToArray().Clone() as T[];
+            var arr = src.ToArray();
             var len = arr.Length;
 
             var list = new List<T>(len);
@@ -80,11 +80,7 @@ namespace PelsaRex.LibX.Core
             CollectionsMarshal.SetCount(list, len);
             var span = CollectionsMarshal.AsSpan(list);
 
-            var start = 0;
-
-            var span1 = new ReadOnlySpan<T>(arr);
-            span1.CopyTo(span.Slice(start, span1.Length));
-            start += span1.Length;
+            arr.CopyTo(span);
 
             return list;
         }

@@ -40,12 +40,12 @@ namespace PelsaRex.LibX.Core
 
             var pos = 0;
             var beginPos = result.IndexOf('{', pos);
-            if (beginPos != -1)
+            if (beginPos != Defines.NotFindIndex)
             {
                 DateTimeFormatInfo? calendarFormatInfo = null;
 
                 pos = result.IndexOf('}', beginPos);
-                while (beginPos != -1L && pos != -1L)
+                while (beginPos != Defines.NotFindIndex && pos != Defines.NotFindIndex)
                 {
                     var format = result.Substring(beginPos + 1, pos - beginPos - 1);
 
@@ -75,7 +75,7 @@ namespace PelsaRex.LibX.Core
                     if (pos >= result.Length) break;
 
                     beginPos = result.IndexOf('{', pos);
-                    if (beginPos != -1) pos = result.IndexOf('}', beginPos);
+                    if (beginPos != Defines.NotFindIndex) pos = result.IndexOf('}', beginPos);
                 }
             }
 

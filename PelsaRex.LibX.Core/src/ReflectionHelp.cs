@@ -89,7 +89,7 @@ public static class ReflectionHelp
             }
         }
 
-        if (scope.HasFlag((MemberScopes.Indexer)))
+        if (scope.HasFlag(MemberScopes.Indexer))
         {
             // The indexer is matched by the type of memberName, which is always string, so only a
             // string-keyed "Item" indexer is found; memberName then becomes the index value.
@@ -112,7 +112,7 @@ public static class ReflectionHelp
     {
         // A null objectValue switches the lookup to static members, so instance members can't be
         // read without an instance.
-        IMemberInfo? memberInfo = GetMemberInfo(type, memberName, BindingFlags.Public | BindingFlags.NonPublic | (objectValue == null ? BindingFlags.Static : BindingFlags.Instance), scope);;
+        IMemberInfo? memberInfo = GetMemberInfo(type, memberName, BindingFlags.Public | BindingFlags.NonPublic | (objectValue == null ? BindingFlags.Static : BindingFlags.Instance), scope);
 
         if (memberInfo != null)
         {

@@ -84,9 +84,9 @@ public static class SignHelp
 [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = false)]
 public class CodeSignCheckerAttribute : Attribute
 {
-    public CodeSignCheckerAttribute(string fingerPtinter)
+    public CodeSignCheckerAttribute(string fingerPrint)
     {
-        FingerPrint = fingerPtinter;
+        FingerPrint = fingerPrint;
     }
     
     public string FingerPrint { get; }
@@ -116,9 +116,9 @@ public class CodeSignException : Exception, IErrorCodeException
     public static CodeSignException NewException(string assemblyName, ErrorCodes error, IErrorCodeProvider<ErrorCodes>? errorProvider, uint? extraCode = null)
     {
         var errorCode =  ErrorCodeProvider<ErrorCodes>.GetErrorCode(errorProvider, error);
-        string fnanme = Path.GetFileName(assemblyName);
+        string fileName = Path.GetFileName(assemblyName);
         // The extra code is added after the error code as "code:extra".
-        return new CodeSignException(fnanme, errorCode, string.Format(Resources.Strings.CodeSignValidatorErrorDetail, fnanme, errorCode
+        return new CodeSignException(fileName, errorCode, string.Format(Resources.Strings.CodeSignValidatorErrorDetail, fileName, errorCode
        + ( extraCode.HasValue? $":{extraCode.Value}" : String.Empty)));
     }
 
@@ -181,7 +181,7 @@ public class CodeSignValidateAgent
             if (BizLogAgent != null)
             {
                 // Runs before the rethrow so the failure is recorded first.
-                await BizLogAgent.DoLoggingActionAsync(5004, [e]).ConfigureAwait(false);
+                await BizLogAgent.DoLoggingActionAsync(Logging.Events.CodeSign, [e]).ConfigureAwait(false);
                 BizLogAgent.DoLogUnhandledException(e);
             }
             Logger?.LogError(e, Resources.Strings.CodeSignValidatorError);

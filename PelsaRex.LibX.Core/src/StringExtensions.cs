@@ -32,11 +32,11 @@ public static class StringExtensions
     /// </summary>
     public static string NamedFormat(this string resource, object? values, params object?[]? args)
     {
-        var baseString = NamedFormat(resource, values);;
+        var baseString = NamedFormat(resource, values);
 
         if (args == null || args.Length == 0)
         {
-            return baseString!;
+            return baseString;
         }
 
          return string.Format(CultureInfo.CurrentCulture,  baseString, args);

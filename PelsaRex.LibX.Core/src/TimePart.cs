@@ -211,14 +211,12 @@ public class TimePart : IComparable
 	/// <param name="mode"></param>
 	public string ToString(DateTimeHelp.TruncateModes mode)
 	{
-		string result = mode switch
+		return mode switch
 		{
 			DateTimeHelp.TruncateModes.Minute => $"{Hour:D02}:{Minute:D02}",
 			DateTimeHelp.TruncateModes.Hour => $"{Hour:D02}",
 			_ => $"{Hour:D02}:{Minute:D02}:{Second:D02}",
 		};
-
-		return result;
 	}
 }
 /// <summary>

@@ -51,7 +51,7 @@ public static class UriHelp
 	{
 		ArgumentNullException.ThrowIfNull(uri);
 
-		if (uri!.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)
+		if (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)
 		{
 			throw new ArgumentException("Only HTTP/HTTPS URIs are supported", nameof(uri));
 		}

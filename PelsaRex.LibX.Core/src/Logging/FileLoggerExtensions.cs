@@ -71,33 +71,32 @@ public static class FileLoggerExtensions
 
     public static ILoggerFactory AddFile(this ILoggerFactory factory, IConfiguration configuration, Action<FileLoggerOptions>? configure = null)
     {
-        var factroy = factory;
         FileLoggerProvider? fileLoggerPrv = CreateFromConfiguration(configuration, configure);
         if (fileLoggerPrv == null) return factory;
-        factroy.AddProvider(fileLoggerPrv);
+        factory.AddProvider(fileLoggerPrv);
         return factory;
     }
 
     private static FileLoggerProvider? CreateFromConfiguration(IConfiguration configuration, Action<FileLoggerOptions>? configure)
     {
-        FileLoggerConfig Options = new FileLoggerConfig();
+        FileLoggerConfig fileConfig = new FileLoggerConfig();
         // A "File" section is preferred. If it is absent, the root is bound, so keys such as Path
         // and Append can sit at the top level.
         var configSection = configuration.GetSection("File");
         if (!configSection.Exists())
         {
-            ConfigurationBinder.Bind(configuration, Options);
+            ConfigurationBinder.Bind(configuration, fileConfig);
         }
         else
         {
-            ConfigurationBinder.Bind(configSection, Options);
+            ConfigurationBinder.Bind(configSection, fileConfig);
         }
 
         // Unbound values keep their defaults: size limit 0, rolling files 0, MinLevel Trace.
         // configure runs after binding, so it overrides bound values.
-        FileLoggerOptions config = new() { Append = Options.Append, MinLevel = Options.MinLevel, FileSizeLimitBytes = Options.FileSizeLimitBytes, MaxRollingFiles = Options.MaxRollingFiles };
+        FileLoggerOptions config = new() { Append = fileConfig.Append, MinLevel = fileConfig.MinLevel, FileSizeLimitBytes = fileConfig.FileSizeLimitBytes, MaxRollingFiles = fileConfig.MaxRollingFiles };
         if (configure != null) configure.Invoke(config);
 
-        return string.IsNullOrEmpty(Options.Path) ? null : new FileLoggerProvider(Options.Path, config);
+        return string.IsNullOrEmpty(fileConfig.Path) ? null : new FileLoggerProvider(fileConfig.Path, config);
     }
 }

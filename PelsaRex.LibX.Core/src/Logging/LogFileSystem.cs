@@ -59,7 +59,7 @@ public class LogFileSystem : ILogSystem, IDisposable
 
     private static Encoding GetEncoding(Encodings encoding)
     {
-        var encodingToUse = encoding switch
+        return encoding switch
         {
             Encodings.Default => Encoding.Default,
             Encodings.Unicode => Encoding.Unicode,
@@ -67,7 +67,6 @@ public class LogFileSystem : ILogSystem, IDisposable
             Encodings.UTF8 => Encoding.UTF8,
             _ => Encoding.Default
         };
-        return encodingToUse;
     }
 
     void SyncOption(ConfigOptions options)

@@ -58,7 +58,7 @@ public class DummyLockHandler : ILockHandler, IAsyncLockHandler
 	public void Exit()
 	{ }
 
-	Task IAsyncLockHandler.EnterAsync(CancellationToken a)
+	Task IAsyncLockHandler.EnterAsync(CancellationToken cancelToken)
 	{
 		return Task.CompletedTask;
 	}

@@ -1,4 +1,3 @@
-using static PelsaRex.LibX.Core.DateTimeHelp;
 using static PelsaRex.LibX.Core.Threading.TaskHelp;
 
 namespace PelsaRex.LibX.Core.Threading;
