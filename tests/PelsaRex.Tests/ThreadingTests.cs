@@ -30,6 +30,7 @@ public class ThreadingTests
             {
                 Assert.True(OnOtherThread(() => handler.IsBlocked));
                 Assert.False(OnOtherThread(() => handler.TryEnter(TimeSpan.FromMilliseconds(50))));
+                Assert.NotNull(OnOtherThread(() => Record.Exception(handler.Exit)));
                 var e = Assert.Throws<LockUnbalanceException>(handler.CheckLockBalance);
                 Assert.Contains(handler.ResourceName, e.Message);
             }
@@ -55,6 +56,8 @@ public class ThreadingTests
         handler.Exit();
         Assert.True(await handler.TryEnterAsync(TimeSpan.Zero));
         handler.Exit();
+        handler.CheckLockBalance();
+        Assert.Throws<SemaphoreFullException>(handler.Exit);
         handler.CheckLockBalance();
         Assert.True(await DummyLockHandler.AsyncDefault.TryEnterAsync(TimeSpan.Zero));
     }

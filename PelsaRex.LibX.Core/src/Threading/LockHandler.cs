@@ -141,7 +141,8 @@ public class MonitorLockHandler : ILockHandler
 	public void Exit()
 	{
 		LockCount--;
-		Monitor.Exit(SyncRoot);
+		try { Monitor.Exit(SyncRoot); }
+		catch { LockCount++; throw; }
 	}
 
 	/// <inheritdoc/>
@@ -214,7 +215,8 @@ public class MutexLockHandler : ILockHandler
 	{
 		// ReleaseMutex throws if the calling thread does not own the mutex.
 		LockCount--;
-		m_SyncRoot.ReleaseMutex();
+		try { m_SyncRoot.ReleaseMutex(); }
+		catch { LockCount++; throw; }
 	}
 
 	public bool TryEnter()
@@ -282,7 +284,8 @@ public class AsyncLockHandler : IAsyncLockHandler
 	{
 		// Releasing while not held throws SemaphoreFullException, because the maximum count is 1.
 		LockCount--;
-		m_SyncRoot.Release();
+		try { m_SyncRoot.Release(); }
+		catch { LockCount++; throw; }
 	}
 
 	public bool TryEnter()
